@@ -1,0 +1,91 @@
+namespace SilverlightGridHierarchyUsingMVVMAndServices
+{
+	using System;
+	using System.Windows;
+	using System.Windows.Controls;
+	using System.Windows.Ria;
+	using System.Windows.Media.Animation;
+
+	using Web;
+
+	/// <summary>
+	/// Typed wrapper so callers get RiaContext.Current without casting. The cast holds only if the
+	/// registered context is this type.
+	/// </summary>
+	public sealed class RiaContext : RiaContextBase
+	{
+		public RiaContext()
+			: base()
+		{
+		}
+
+		public new static RiaContext Current
+		{
+			get
+			{
+				return (RiaContext)RiaContextBase.Current;
+			}
+		}
+	}
+
+	public partial class App : Application
+	{
+		public App()
+		{
+			this.Startup += this.Application_Startup;
+			this.Exit += this.Application_Exit;
+			this.UnhandledException += this.Application_UnhandledException;
+
+			this.InitializeComponent();
+		}
+
+		private void Application_Startup(object sender, StartupEventArgs e)
+		{
+			this.RootVisual = new MainPage();
+		}
+
+		private void Application_Exit(object sender, EventArgs e)
+		{
+
+		}
+
+		/// <summary>
+		/// Under a debugger the exception is left unhandled so the debugger breaks on it. Otherwise
+		/// it is marked handled and reported later through the dispatcher.
+		/// </summary>
+		private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
+		{
+			// If the app is running outside of the debugger then report the exception using
+			// the browser's exception mechanism. On IE this will display it a yellow alert 
+			// icon in the status bar and Firefox will display a script error.
+			if (!System.Diagnostics.Debugger.IsAttached)
+			{
+				// NOTE: This will allow the application to continue running after an exception has been thrown
+				// but not handled. For production applications, this error handling should be replaced
+				// with something that will report the error to the website and stop the application.
+				e.Handled = true;
+				Deployment.Current.Dispatcher.BeginInvoke(delegate { ReportErrorToDOM(e); });
+			}
+		}
+
+		/// <summary>
+		/// Quotes become apostrophes and CRLF becomes the escape \n so the message stays inside the
+		/// JavaScript string literal passed to Eval.
+		/// </summary>
+		private void ReportErrorToDOM(ApplicationUnhandledExceptionEventArgs e)
+		{
+			// Any failure while reporting is swallowed, so reporting an error cannot raise a
+			// second unhandled exception.
+			try
+			{
+				string errorMsg = e.ExceptionObject.Message + e.ExceptionObject.StackTrace;
+				errorMsg = errorMsg.Replace('"', '\'').Replace("\r\n", @"\n");
+
+				System.Windows.Browser.HtmlPage.Window.Eval("throw new Error(\"Unhandled Error in Silverlight Application " + errorMsg + "\");");
+			}
+			catch (Exception)
+			{
+			}
+		}
+	}
+}
