@@ -8,6 +8,7 @@ namespace System.Windows.Ria.Data
     using System.Linq;
     using System.Linq.Expressions;
     using System.Net.Http;
+    using System.Reflection;
     using System.Runtime.Serialization;
     using System.Text.Json;
     using System.Threading.Tasks;
@@ -119,14 +120,15 @@ namespace System.Windows.Ria.Data
             var uri = new Uri(this._serviceUri, filter.Length == 0 ? query.QueryName : query.QueryName + "?" + filter);
             using (JsonDocument rows = JsonDocument.Parse(await Http.GetStringAsync(uri)))
             {
-                return rows.RootElement.EnumerateArray().Select(Materialize<T>).ToList();
+                PropertyInfo[] members = typeof(T).GetProperties().Where(p => p.IsDefined(typeof(DataMemberAttribute), true)).ToArray();
+                return rows.RootElement.EnumerateArray().Select(row => Materialize<T>(row, members)).ToList();
             }
         }
 
-        private static T Materialize<T>(JsonElement row)
+        private static T Materialize<T>(JsonElement row, PropertyInfo[] members)
         {
             T entity = Activator.CreateInstance<T>();
-            foreach (var property in typeof(T).GetProperties().Where(p => p.IsDefined(typeof(DataMemberAttribute), true)))
+            foreach (PropertyInfo property in members)
             {
                 JsonElement value;
                 if (row.TryGetProperty(property.Name, out value))
