@@ -73,7 +73,7 @@ namespace SilverlightGridHierarchyUsingMVVMAndServices.Web
                 }
                 // Returns the live association collection, so orders that arrive after this
                 // returns still appear in the bound view.
-                return this.Orders as IEnumerable<Order>;
+                return this.Orders;
             }
         }
 
@@ -98,7 +98,7 @@ namespace SilverlightGridHierarchyUsingMVVMAndServices.Web
                     MyDataContext.DomainContext.Load(MyDataContext.DomainContext.GetOrder_DetailsQuery().Where(o => o.OrderID == this.OrderID));
                     detailsLoaded = true;
                 }
-                return this.Order_Details as IEnumerable<Order_Detail>;
+                return this.Order_Details;
             }
         }
     }
