@@ -14,10 +14,10 @@ using Xunit;
 namespace SilverlightGridHierarchyUsingMVVMAndServices.Tests
 {
     /// <summary>
-    /// The jobs, through MyDataContext and the entities as src/Web joins them, against the
+    /// Loading, through MyDataContext and the entities as src/Web joins them, against the
     /// Northwind service stand-in, which this starts on a free loopback port.
     /// </summary>
-    public class JobTests
+    public class LoadingTests
     {
         private static readonly NorthwindService Service = Start();
 
